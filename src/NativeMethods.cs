@@ -53,4 +53,11 @@ namespace OStudioFramework
 
         public delegate IntPtr MessageHandler(WM uMsg, IntPtr wParam, IntPtr lParam, out bool handled);
     }
+
+    /// <summary>
+    /// Window message identifiers.
+    /// </summary>
+    internal enum WM
+    {
+    }
 }

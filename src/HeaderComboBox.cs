@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace OStudioFramework
+{
+    /// <summary>
+    /// Combo box of a header.
+    /// </summary>
+    public class HeaderComboBox : ComboBox
+    {
+    }
+}
