@@ -320,7 +320,7 @@ namespace OStudioFramework
       if (project!=null)
       {
         LoadSolution(true);
-        Solution.AddToSolution(project);
+        Solution.AddToSolution(project, null);
       }
     }
     /// <summary>

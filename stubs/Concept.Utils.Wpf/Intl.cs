@@ -20,6 +20,11 @@ namespace Concept.Utils
 			DefaultText = defaultText;
 		}
 
+		/// <summary>A fixed text, not localised.</summary>
+		public IntlText(string text)
+			: this(null, text)
+		{ }
+
 		public string Key { get; private set; }
 		public string DefaultText { get; private set; }
 
