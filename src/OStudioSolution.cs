@@ -515,13 +515,14 @@ namespace OStudioFramework
             {
                 if (_selectedIndex != value)
                 {
-                    // The plugin menu and toolbars depend on the selected element, so they are
-                    // refreshed with the index.
+                    // The plugin menu, toolbars and panes depend on the selected element, so they
+                    // are refreshed with the index.
                     _selectedIndex = value;
                     DoPropertyChanged(SelectedIndexEntry);
                     DoPropertyChanged(PluginMenuPropertyName);
                     DoPropertyChanged(DynamicToolbarPropertyName);
                     DoPropertyChanged(nameof(DynamicToolbarView));
+                    DoPropertyChanged(nameof(PaneItems));
                 }
             }
         }
