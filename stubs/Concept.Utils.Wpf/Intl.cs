@@ -2,14 +2,11 @@
 // Texts come from the selected language's dictionary file when there is one, else from the default text.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Globalization;
 using System.IO;
 
 namespace Concept.Utils
 {
 	/// <summary>A localisable text: a key and its default text, read in the selected language.</summary>
-	[TypeConverter(typeof(IntlTextConverter))]
 	public class IntlText
 	{
 		public static readonly IntlText Empty = new IntlText(null, string.Empty);
@@ -36,20 +33,6 @@ namespace Concept.Utils
 		public static implicit operator IntlText(string text)
 		{
 			return text == null ? null : new IntlText(null, text);
-		}
-	}
-
-	/// <summary>Lets XAML and bindings turn a plain string into an IntlText.</summary>
-	public class IntlTextConverter : TypeConverter
-	{
-		public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
-		{
-			return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
-		}
-
-		public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
-		{
-			return value is string text ? (IntlText)text : base.ConvertFrom(context, culture, value);
 		}
 	}
 
