@@ -172,9 +172,12 @@ namespace OStudioFramework
 
             ManageSolutionUpdate();
             DoPropertyChanged("Solution");
-            // Raising this makes bindings read CommandNewProject again. That getter returns a new
-            // command each time.
+            // Raising these makes bindings read CommandNewProject again, directly or through the
+            // menu and toolbar that hold it, and the menu the new solution's plugin menu. That
+            // getter returns a new command each time.
             DoPropertyChanged("CommandNewProject");
+            DoPropertyChanged(nameof(DynamicMenu));
+            DoPropertyChanged(nameof(MainToolbar));
         }
 
         #endregion
@@ -546,13 +549,13 @@ namespace OStudioFramework
                         bool beforeIsManagedByUser = OStudioController.Solution?.IsSolutionManagedByUser == true;
                         if (OStudioSolution.SaveAs())
                         {
-                            // A solution that has just become user-managed gets its hidden panel
-                            // shown.
+                            // The update resets the panel's animation target, so it comes before a
+                            // solution that has just become user-managed gets its hidden panel shown.
+                            ManageSolutionUpdate();
                             if (beforeIsManagedByUser == false && IsSolutionHide)
                             {
                                 ShowSolution();
                             }
-                            ManageSolutionUpdate();
                         }
                     };
                 }

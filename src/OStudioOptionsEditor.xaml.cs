@@ -12,6 +12,8 @@ namespace OStudioFramework
         public OStudioOptionsEditor()
         {
             InitializeComponent();
+            // The views are given again to the next editor, so a closed one lets them go.
+            Unloaded += (sender, e) => views.ItemsSource = null;
         }
 
         /// <summary>Gets or sets the views shown.</summary>

@@ -64,18 +64,29 @@ namespace Concept.Utils
 			return element;
 		}
 
-		public bool HasItem(string name) => Find(name, false) != null;
+		// Every access locks the store: licences are validated, and may write, off the UI thread.
+		public bool HasItem(string name)
+		{
+			lock (Store)
+				return Find(name, false) != null;
+		}
 
 		public IDataStoreNode GetNode(string name, bool create = false)
 		{
-			XElement element = Find(name, create);
-			return element == null ? null : new XmlDataStoreNode(Store, element);
+			lock (Store)
+			{
+				XElement element = Find(name, create);
+				return element == null ? null : new XmlDataStoreNode(Store, element);
+			}
 		}
 
 		public string ReadString(string name, string defaultValue, IMessageCollector messageCollector = null)
 		{
-			XElement element = Find(name, false);
-			return element == null ? defaultValue : element.Value;
+			lock (Store)
+			{
+				XElement element = Find(name, false);
+				return element == null ? defaultValue : element.Value;
+			}
 		}
 
 		public int ReadInt(string name, int defaultValue, IMessageCollector messageCollector = null)
@@ -102,14 +113,20 @@ namespace Concept.Utils
 
 		public IEnumerable<string> ReadStrings(string name, IMessageCollector messageCollector = null)
 		{
-			XElement element = Find(name, false);
-			return element == null ? new List<string>() : element.Elements(ItemElement).Select(e => e.Value).ToList();
+			lock (Store)
+			{
+				XElement element = Find(name, false);
+				return element == null ? new List<string>() : element.Elements(ItemElement).Select(e => e.Value).ToList();
+			}
 		}
 
 		public void WriteString(string name, string value)
 		{
-			Find(name, true).Value = value ?? string.Empty;
-			Store.OnWritten();
+			lock (Store)
+			{
+				Find(name, true).Value = value ?? string.Empty;
+				Store.OnWritten();
+			}
 		}
 
 		public void WriteInt(string name, int value) => WriteString(name, value.ToString(CultureInfo.InvariantCulture));
@@ -118,11 +135,14 @@ namespace Concept.Utils
 
 		public void WriteStrings(string name, IEnumerable<string> values)
 		{
-			XElement element = Find(name, true);
-			element.RemoveAll();
-			foreach (string value in values)
-				element.Add(new XElement(ItemElement, value));
-			Store.OnWritten();
+			lock (Store)
+			{
+				XElement element = Find(name, true);
+				element.RemoveAll();
+				foreach (string value in values)
+					element.Add(new XElement(ItemElement, value));
+				Store.OnWritten();
+			}
 		}
 	}
 

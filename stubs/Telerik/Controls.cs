@@ -53,6 +53,13 @@ namespace Telerik.Windows.Controls
 	/// <summary>An item of a <see cref="RadContextMenu"/>.</summary>
 	public class RadMenuItem : MenuItem
 	{
+		/// <summary>An image source given as icon is shown as an image.</summary>
+		protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+		{
+			base.OnPropertyChanged(e);
+			if (e.Property == IconProperty && e.NewValue is ImageSource source)
+				Icon = new Image { Source = source, Width = 16, Height = 16 };
+		}
 	}
 
 	/// <summary>Holds the name of the theme given to an element. The stand-in draws every theme the same way.</summary>
