@@ -61,12 +61,11 @@ namespace Concept.Utils.Wpf
 	/// <summary>Data dragged over, or dropped on, an item of a drop target.</summary>
 	public class DropInfo
 	{
-		public DropInfo(object data, DragInfo dragInfo, int insertIndex, object targetItem)
+		public DropInfo(object data, DragInfo dragInfo, int insertIndex)
 		{
 			Data = data;
 			DragInfo = dragInfo;
 			InsertIndex = insertIndex;
-			TargetItem = targetItem;
 		}
 
 		/// <summary>The dragged data: the drag's Data, or the IDataObject of a drag from elsewhere.</summary>
@@ -80,9 +79,6 @@ namespace Concept.Utils.Wpf
 
 		/// <summary>The index of the item under the pointer in its parent items, or the number of items past the end.</summary>
 		public int InsertIndex { get; }
-
-		/// <summary>The item under the pointer (the data context of its container), or null.</summary>
-		public object TargetItem { get; }
 
 		public DropTargetAdorners DropTargetAdorner { get; set; }
 	}
@@ -233,7 +229,7 @@ namespace Concept.Utils.Wpf
 			container = FindContainer(control, e.OriginalSource);
 			int index = container == null ? control.Items.Count : ItemsControl.ItemsControlFromItemContainer(container).ItemContainerGenerator.IndexFromContainer(container);
 			object target = container?.DataContext;
-			DropInfo dropInfo = new DropInfo(_dragInfo != null ? _dragInfo.Data : e.Data, _dragInfo, index, target);
+			DropInfo dropInfo = new DropInfo(_dragInfo != null ? _dragInfo.Data : e.Data, _dragInfo, index);
 			handler = GetDropHandler(control) ?? target as IDropTarget;
 			return dropInfo;
 		}
