@@ -81,9 +81,9 @@ namespace OStudioFramework
         /// <summary>Loads the options from the user preferences.</summary>
         internal void Load()
         {
-            // Passing false creates no node. With nothing stored, the current values stay and
-            // Update is not run.
-            IDataStoreNode node = UserOptions.GetNode(OptionsEntry, false);
+            // Passing true creates the node when nothing is stored, so that ReadFrom, and with it
+            // Update, runs on a fresh profile too.
+            IDataStoreNode node = UserOptions.GetNode(OptionsEntry, true);
 
             if (node != null)
                 ReadFrom(node, this.AllConceptFactories(), null);

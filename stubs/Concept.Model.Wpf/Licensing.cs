@@ -20,25 +20,42 @@ namespace Concept.Components
 		private string _key;
 		private string _failureDescription = string.Empty;
 
-		[ConceptSerialized]
 		public string Username
 		{
 			get { return _username; }
 			set { SetText(ref _username, value, nameof(Username)); }
 		}
 
-		[ConceptSerialized]
 		public string CompanyName
 		{
 			get { return _companyName; }
 			set { SetText(ref _companyName, value, nameof(CompanyName)); }
 		}
 
-		[ConceptSerialized]
 		public string Key
 		{
 			get { return _key; }
 			set { SetText(ref _key, value, nameof(Key)); }
+		}
+
+		/// <summary>
+		/// Writes the user, company and key with the rest: they are kept in the licence's own file alone,
+		/// so that the tree holding the licence (the options) carries no copy to be read over them.
+		/// </summary>
+		protected override void WriteFileData(IDataStoreNode node)
+		{
+			base.WriteFileData(node);
+			node.WriteString(nameof(Username), Username);
+			node.WriteString(nameof(CompanyName), CompanyName);
+			node.WriteString(nameof(Key), Key);
+		}
+
+		protected override void ReadFileData(IDataStoreNode node, ConceptFactories factories, IMessageCollector messageCollector)
+		{
+			base.ReadFileData(node, factories, messageCollector);
+			Username = node.ReadString(nameof(Username), Username);
+			CompanyName = node.ReadString(nameof(CompanyName), CompanyName);
+			Key = node.ReadString(nameof(Key), Key);
 		}
 
 		private void SetText(ref string field, string value, string propertyName)

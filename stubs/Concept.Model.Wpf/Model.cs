@@ -102,6 +102,9 @@ namespace Concept.Model
 			return element;
 		}
 
+		/// <summary>The text shown for the element, as in an items list without a template.</summary>
+		public override string ToString() => DisplayName.ToString();
+
 		protected virtual void DoPropertyChanged(string name)
 		{
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
@@ -182,8 +185,20 @@ namespace Concept.Model
 			XmlDataStore store = new XmlDataStore();
 			store.WriteString(FactoryEntry, GetType().FullName);
 			store.WriteString(NameEntry, Name);
-			WriteTo(store.GetNode(DataEntry, true));
+			WriteFileData(store.GetNode(DataEntry, true));
 			store.SaveToFile(filename);
+		}
+
+		/// <summary>Writes the data of the element's own file: by default what it writes into any node.</summary>
+		protected virtual void WriteFileData(IDataStoreNode node)
+		{
+			WriteTo(node);
+		}
+
+		/// <summary>Reads the data of the element's own file.</summary>
+		protected virtual void ReadFileData(IDataStoreNode node, ConceptFactories factories, IMessageCollector messageCollector)
+		{
+			ReadFrom(node, factories, messageCollector);
 		}
 
 		/// <summary>Reads the data of an object file into this element; its name is kept. A failure adds a message.</summary>
@@ -196,7 +211,7 @@ namespace Concept.Model
 			if (data == null)
 				messageCollector?.Add(Intl.Format("Concept.Model.ConceptElement.NoData", "\"{0}\" holds no data.", filename));
 			else
-				ReadFrom(data, factories ?? PluginClassManager.AllFactories, messageCollector);
+				ReadFileData(data, factories ?? PluginClassManager.AllFactories, messageCollector);
 		}
 
 		/// <summary>The element's data as XML text.</summary>
