@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Concept.Utils;
@@ -64,6 +65,7 @@ namespace Concept.Model
 		private static readonly object _sync = new object();
 		private static List<Type> _classes;
 		private static ConceptFactories _factories;
+		private static DataLogger _log;
 
 		static PluginClassManager()
 		{
@@ -124,7 +126,10 @@ namespace Concept.Model
 			}
 		}
 
-		/// <summary>Loads plugin assemblies; a file that fails adds a message. Raises ApplicationAssembliesCollectionChanged when one was added.</summary>
+		/// <summary>The log of plugin loading: Plugins.log in the program's Logs folder, beside the program's own log.</summary>
+		private static DataLogger Log => _log ?? (_log = new DataLogger(new DataLoggingService(Path.Combine(ConceptUtilsUtils.ApplicationDataPath, "Logs"), true), "Plugins", DataLoggerMode.File, "log"));
+
+		/// <summary>Loads plugin assemblies; a file that fails adds a message and writes it to the log. Raises ApplicationAssembliesCollectionChanged when one was added.</summary>
 		public static void LoadAssemblies(string[] files, IMessageCollector messages = null)
 		{
 			bool added = false;
@@ -145,7 +150,9 @@ namespace Concept.Model
 				}
 				catch (Exception e)
 				{
-					messages?.Add(Intl.Format("Concept.Model.PluginClassManager.LoadFailed", "The plugin \"{0}\" could not be loaded: {1}", file, e.Message));
+					string message = Intl.Format("Concept.Model.PluginClassManager.LoadFailed", "The plugin \"{0}\" could not be loaded: {1}", file, e.Message);
+					messages?.Add(message);
+					Log.WriteLine("{0}", message);
 				}
 			}
 			if (added)

@@ -35,8 +35,6 @@ namespace Concept.Utils.Wpf
 		None,
 		/// <summary>The item is highlighted: the data goes into it.</summary>
 		Highlight,
-		/// <summary>A line above the item: the data goes before it.</summary>
-		Insert,
 	}
 
 	/// <summary>A drag that starts from an item.</summary>
@@ -246,11 +244,11 @@ namespace Concept.Utils.Wpf
 			return null;
 		}
 
-		/// <summary>Marks the container (a tree item only by its header) as the adorner kind says, removing the former mark.</summary>
+		/// <summary>Highlights the container (a tree item only by its header) unless the kind is None, removing the former mark.</summary>
 		private static void ShowMark(FrameworkElement container, DropTargetAdorners kind)
 		{
 			UIElement element = container is TreeViewItem item ? item.Template?.FindName("PART_Header", item) as UIElement ?? item : container;
-			if (_mark != null && _mark.AdornedElement == element && _mark.Kind == kind)
+			if (_mark != null && _mark.AdornedElement == element && kind != DropTargetAdorners.None)
 				return;
 			if (_mark != null)
 				AdornerLayer.GetAdornerLayer(_mark.AdornedElement)?.Remove(_mark);
@@ -258,34 +256,24 @@ namespace Concept.Utils.Wpf
 			AdornerLayer layer = element == null || kind == DropTargetAdorners.None ? null : AdornerLayer.GetAdornerLayer(element);
 			if (layer != null)
 			{
-				_mark = new DropMark(element, kind);
+				_mark = new DropMark(element);
 				layer.Add(_mark);
 			}
 		}
 
-		/// <summary>Draws the drop mark over an item.</summary>
+		/// <summary>Highlights an item that data is dragged over.</summary>
 		private sealed class DropMark : Adorner
 		{
-			public DropMark(UIElement element, DropTargetAdorners kind)
+			public DropMark(UIElement element)
 				: base(element)
 			{
-				Kind = kind;
 				IsHitTestVisible = false;
 			}
 
-			public DropTargetAdorners Kind { get; }
-
 			protected override void OnRender(DrawingContext drawingContext)
 			{
-				Rect bounds = new Rect(AdornedElement.RenderSize);
-				Pen pen = new Pen(SystemColors.HighlightBrush, 2);
-				if (Kind == DropTargetAdorners.Highlight)
-				{
-					SolidColorBrush fill = new SolidColorBrush(SystemColors.HighlightColor) { Opacity = 0.25 };
-					drawingContext.DrawRectangle(fill, pen, bounds);
-				}
-				else
-					drawingContext.DrawLine(pen, bounds.TopLeft, bounds.TopRight);
+				SolidColorBrush fill = new SolidColorBrush(SystemColors.HighlightColor) { Opacity = 0.25 };
+				drawingContext.DrawRectangle(fill, new Pen(SystemColors.HighlightBrush, 2), new Rect(AdornedElement.RenderSize));
 			}
 		}
 	}

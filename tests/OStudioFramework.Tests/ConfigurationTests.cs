@@ -12,7 +12,7 @@ namespace OStudioFramework.Tests
     public class ConfigurationTests
     {
         [Fact]
-        public void StoredPluginsAreLoadedAndAFailedFirstRunResetsTheOptions()
+        public void StoredPluginsAreLoadedAndAFailedFirstRunIsLoggedAndResetsTheOptions()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory().FullName);
 
@@ -22,6 +22,10 @@ namespace OStudioFramework.Tests
             UserOptions.WriteStrings("Plugins", new[] { "Missing.dll" });
             new Configuration();
             Assert.False(UserOptions.HasItem("Plugins"));
+
+            // The failure is in the log that the plugins dialog's warning points to.
+            using (StreamReader log = new StreamReader(new FileStream(Path.Combine(ConceptUtilsUtils.ApplicationDataPath, "Logs", "Plugins.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                Assert.Contains("Missing.dll", log.ReadToEnd());
 
             // Stored paths are relative to the program folder; the list holds them absolute.
             UserOptions.WriteStrings("Plugins", new[] { "Concept.Model.Wpf.dll" });
