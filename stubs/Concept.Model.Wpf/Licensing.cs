@@ -150,8 +150,6 @@ namespace Concept.Components
 		}
 
 		public Enum Value { get; }
-
-		public override string ToString() => Value.ToString();
 	}
 
 	/// <summary>The licences of the application, re-validated on a timer off the UI thread.</summary>

@@ -31,7 +31,7 @@ namespace Concept.Model
 	/// Its [ConceptSerialized] properties are written and read by name; [ConceptDefaultValue] gives their
 	/// initial value and the value read when absent.
 	/// </summary>
-	public class ConceptElement : INotifyPropertyChanged, IDisposable
+	public class ConceptElement : INotifyPropertyChanged
 	{
 		private const string FactoryEntry = "Factory";
 		private const string NameEntry = "Name";
@@ -291,12 +291,6 @@ namespace Concept.Model
 				PropertyChanged = null;
 				Changed = null;
 			}
-		}
-
-		public void Dispose()
-		{
-			Dispose(true);
-			GC.SuppressFinalize(this);
 		}
 	}
 

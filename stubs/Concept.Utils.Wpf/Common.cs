@@ -43,8 +43,6 @@ namespace Concept.Utils
 	public interface IMessageCollector
 	{
 		void Add(string message);
-		int Count { get; }
-		string Text { get; }
 	}
 
 	public class MessageCollection : List<string>, IMessageCollector

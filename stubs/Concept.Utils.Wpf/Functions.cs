@@ -47,9 +47,9 @@ namespace Concept.Utils.Wpf
 			ToolTip = toolTip;
 		}
 
-		public IntlText Text { get; set; }
-		public ImageSource Image { get; set; }
-		public IntlText ToolTip { get; set; }
+		public IntlText Text { get; }
+		public ImageSource Image { get; }
+		public IntlText ToolTip { get; }
 	}
 
 	/// <summary>An entry that is not a folder: a command or a separator.</summary>
@@ -69,7 +69,7 @@ namespace Concept.Utils.Wpf
 			Command = command;
 		}
 
-		public ICommand Command { get; set; }
+		public ICommand Command { get; }
 	}
 
 	/// <summary>A line between groups of entries.</summary>
