@@ -338,16 +338,19 @@ namespace OStudioFramework
                 return _commandNewSolution;
             }
         }
+        private InputBinding? _newProjectBinding;
         /// <summary>
-        /// Unlike the other commands, this getter builds a new command and adds another Ctrl+N
-        /// input binding on every read.
+        /// Unlike the other commands, this getter builds a new command on every read, and its
+        /// Ctrl+N input binding replaces the one of the previous read.
         /// </summary>
         public WpfCommand CommandNewProject
         {
             get
             {
                 WpfCommand command = OStudioUtils.CreateNewProjectCommand(null);
-                ConceptUtilsWpfUtils.MainWindow.InputBindings.Add(new InputBinding(command, new KeyGesture(System.Windows.Input.Key.N, System.Windows.Input.ModifierKeys.Control)));
+                ConceptUtilsWpfUtils.MainWindow.InputBindings.Remove(_newProjectBinding);
+                _newProjectBinding = new InputBinding(command, new KeyGesture(System.Windows.Input.Key.N, System.Windows.Input.ModifierKeys.Control));
+                ConceptUtilsWpfUtils.MainWindow.InputBindings.Add(_newProjectBinding);
                 return command;
             }
         }

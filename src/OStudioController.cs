@@ -164,6 +164,7 @@ namespace OStudioFramework
         }
       }
       _jumpList.ShowRecentCategory=true;
+      JumpList.SetJumpList(Application.Current, _jumpList);
     }
 
     private static void InitializeConfiguration()
@@ -227,7 +228,7 @@ namespace OStudioFramework
       if (File.Exists(filename))
       {
         // The extension is compared without its dot and with case-sensitive matching.
-        string extension=Path.GetExtension(filename).Substring(1);
+        string extension=Path.GetExtension(filename).TrimStart('.');
         if (extension == "osn")
         {
           // Only one solution possible

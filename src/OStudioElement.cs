@@ -264,13 +264,14 @@ namespace OStudioFramework
                 else
                 {
                     // An item from elsewhere is first moved with a name check, then placed at the
-                    // drop position.
+                    // drop position. A cancelled rename leaves it out of the list, with nothing to place.
                     MoveOStudioElementInTree(item.Container, solutionItems, item);
 
                     // Note: We use dropInfo.InsertIndex+1 because treeView expect an index pointing
                     //       BEFORE inserted item, while other collections (editor, cg...) expect index positionning
                     //       AFTER inserted item.
-                    solutionItems.Move(solutionItems.IndexOf(item), dropInfo.InsertIndex + 1);
+                    if (solutionItems.Contains(item))
+                        solutionItems.Move(solutionItems.IndexOf(item), dropInfo.InsertIndex + 1);
 
                     // we must set IsSelected manually because insertion in ConceptContainer call Clear
                     // of the concerned container node, to regenerate all nodes. So we need to

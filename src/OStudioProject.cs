@@ -133,8 +133,9 @@ namespace OStudioFramework
                     catch (Exception e)
                     {
                         // On a write failure the warning is shown and the project stays marked
-                        // modified.
+                        // modified, although writing its data has cleared the flag.
                         ConceptMessage.ShowWarning(e.Message);
+                        project.HasBeenModified = true;
                         return false;
                     }
                 }
@@ -404,7 +405,7 @@ namespace OStudioFramework
                     if (node != null)
                     {
                         ReadFrom(node, PluginClassManager.AllFactories, messages);
-                        if (HasError)
+                        if (!HasError)
                         {
                             HasBeenModified = false;
                         }

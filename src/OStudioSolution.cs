@@ -260,6 +260,11 @@ namespace OStudioFramework
             // to the Home file stops. SaveToFile then renames the solution after the chosen file.
             OStudioController.Solution.IsSolutionManagedByUser = true;
             OStudioController.Solution.SaveToFile(filename);
+            // A failed write leaves the solution marked modified.
+            if (OStudioController.Solution.HasBeenModified)
+            {
+                return false;
+            }
             OStudioController.AddRecentSolution(filename);
 
             return true;
@@ -279,7 +284,8 @@ namespace OStudioFramework
 
             OStudioController.Solution.SaveToFile(LastFilePath);
 
-            return true;
+            // A failed write leaves a user-managed solution, or a project it saves, marked modified.
+            return !OStudioController.Solution.HasItemBeenModified(null);
         }
 
         /// <summary>
@@ -617,8 +623,9 @@ namespace OStudioFramework
                     // Any file in the folder with the same base name counts as a clash, whatever
                     // its extension. Only the file with the solution's own extension is deleted.
                     // For example, renaming to "B" next to "B.txt" asks to overwrite, then deletes
-                    // "B.osn" if present.
-                    if (directory.EnumerateFiles().Any(file => Path.GetFileNameWithoutExtension(file.Name) == newName))
+                    // "B.osn" if present. The unchanged name is no clash: that file is the solution's own.
+                    if (Path.Combine(solutionFolder, newName + Path.GetExtension(LastFilePath)) != LastFilePath
+                        && directory.EnumerateFiles().Any(file => Path.GetFileNameWithoutExtension(file.Name) == newName))
                     {
                         if (ConceptMessage.ShowWarning(OStudioUtils.IntlTextOverwrite(newName), MessageBoxButton.OKCancel) != MessageBoxResult.OK)
                         {
@@ -850,6 +857,8 @@ namespace OStudioFramework
             {
                 // LastFilePath is set before writing, and UpdateLastSolution then renames the
                 // solution after the file. Any exception is shown as a warning and not rethrown.
+                // Writing clears the modified flag, so a user-managed solution gets it back when
+                // the write fails; an unmanaged one would only start its auto-save again.
                 LastFilePath = filename;
                 base.SaveToFile(filename);
                 UpdateLastSolution(filename);
@@ -858,6 +867,10 @@ namespace OStudioFramework
             catch (Exception ex)
             {
                 ConceptMessage.ShowWarning(ex.Message);
+                if (IsSolutionManagedByUser)
+                {
+                    HasBeenModified = true;
+                }
             }
         }
         #endregion

@@ -27,8 +27,7 @@ namespace OStudioFramework
         public const string OcfEmbeddedUrl = "http://www.vendor-software.example/links/oStudio-2013-sp1-OcfEmbeddedUrl";
 
         /// <summary>
-        /// Relative path, resolved against the current working directory, not the executable
-        /// folder.
+        /// Relative path, resolved against the executable folder.
         /// </summary>
         public const string LiveTuningDocumentation = @".\Doc\Live Tuning - User's Guide.pdf";
         public const string ConceptRtDocumentation = "http://www.vendor-software.example/links/oStudio-2013-sp1-ConceptRt-Documentation";
@@ -68,8 +67,9 @@ namespace OStudioFramework
                     {
                         // Opens the file with its associated program; if it is missing, shows a
                         // warning instead of failing.
-                        if (System.IO.File.Exists(LiveTuningDocumentation))
-                            System.Diagnostics.Process.Start(LiveTuningDocumentation);
+                        string documentation = OStudioUtils.TryGetAbsolutePath(LiveTuningDocumentation);
+                        if (System.IO.File.Exists(documentation))
+                            System.Diagnostics.Process.Start(documentation);
                         else
                             ConceptMessage.ShowWarning(Intl.Text("OStudioFramework.OStudioSolutionViewModel.NoLiveTuningDoc", "LiveTuning documentation is no more available."));
                     };

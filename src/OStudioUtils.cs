@@ -207,10 +207,11 @@ namespace OStudioFramework
                         fileInfo.Delete();
                 }
                 // Close must come before ExcludeElement, because Close only acts on elements still
-                // listed as open, and ExcludeElement disposes the element.
+                // listed as open, and ExcludeElement disposes the element. It closes without the
+                // save prompt, as the element and its file are being deleted.
                 if (canRemoveFromContainer)
                 {
-                    Close(element);
+                    Close(element, true);
                     ExcludeElement(element);
                 }
             }
@@ -354,10 +355,11 @@ namespace OStudioFramework
                     string newFileName = Path.Combine(dir, $"{newName}{Path.GetExtension(file.Filename)}");
 
                     DirectoryInfo directoryInfo = new DirectoryInfo(dir);
-                    if (directoryInfo.EnumerateFiles().Any(existingFile => existingFile.Name == newName + newExtensionName))
+                    if (newFileName != file.Filename && directoryInfo.EnumerateFiles().Any(existingFile => existingFile.Name == newName + newExtensionName))
                     {
                         // The existing target is deleted only after the user confirms, because
-                        // FileInfo.MoveTo throws when the destination already exists.
+                        // FileInfo.MoveTo throws when the destination already exists. The
+                        // unchanged name targets the element's own file, which is no clash.
                         if (ConceptMessage.ShowWarning(IntlTextOverwrite(newName), MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                             File.Delete(newFileName);
                         else

@@ -339,11 +339,9 @@ namespace Concept.Model
 
 		public int IndexOf(ConceptElement element) => _items.IndexOf(element);
 
-		/// <summary>Moves an item; the new index is kept within the list, and an old index out of it moves nothing.</summary>
+		/// <summary>Moves an item; the new index is kept within the list.</summary>
 		public void Move(int oldIndex, int newIndex)
 		{
-			if (oldIndex < 0 || oldIndex >= _items.Count)
-				return;
 			newIndex = Math.Max(0, Math.Min(newIndex, _items.Count - 1));
 			if (oldIndex == newIndex)
 				return;
