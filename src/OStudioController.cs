@@ -190,12 +190,12 @@ namespace OStudioFramework
       }
       else
       {
-        foreach (string tmpArg in mainArgs)
+        foreach (string mainArg in mainArgs)
         {
           // Each argument is split on '/', so "/Project=X" arrives as "Project=X" and the slash is
           // put back for the prefix tests. Every piece that is not recognized reloads the solution
           // again.
-          foreach (string cmd in tmpArg.Split(new[]{'/'}, StringSplitOptions.RemoveEmptyEntries))
+          foreach (string cmd in mainArg.Split(new[]{'/'}, StringSplitOptions.RemoveEmptyEntries))
           {
             if (File.Exists(cmd))
             {
@@ -259,9 +259,8 @@ namespace OStudioFramework
     }
     private static void LoadFactory(string factoryCommand)
     {
-      string factoryKey=string.Empty;
       // Example: "/Project=X" gives the key "X".
-      factoryKey = factoryCommand.Substring(FactoryCommand.Length);
+      string factoryKey=factoryCommand.Substring(FactoryCommand.Length);
     
       if (factoryKey!=string.Empty)
       {

@@ -155,10 +155,9 @@ namespace OStudioFramework
             dlg.Filter = project.FileFilter;
             dlg.DefaultExt = project.FileExtension;
             dlg.FileName = project.Name;
-            bool? launched = dlg.ShowDialog();
             // ShowDialog returns a nullable; only an explicit true continues, so closing the
             // dialog counts as a cancel.
-            if(launched.HasValue && launched.Value)
+            if (dlg.ShowDialog() == true)
             {
                 project.FileName = dlg.FileName;
                 // Setting FileName changes Name, so the displayed name is refreshed.
@@ -237,12 +236,12 @@ namespace OStudioFramework
         {
             get
             {
-                return ContextFonctions;
+                return ContextFunctions;
             }
         }
 
         private IList<ApplicationFunction> _functions;
-        private IEnumerable<ApplicationFunction> ContextFonctions
+        private IEnumerable<ApplicationFunction> ContextFunctions
         {
             get
             {
@@ -293,7 +292,7 @@ namespace OStudioFramework
                 string errorMessage = Intl.Format("OStudioFramework.OStudioProject.LoadWarning", "Warning occured loading the projet \"{0}\".\nSee the warnings for more informations.",Name);
                 messageCollector.Add(errorMessage);
                 HasError = true;
-                LastError = string.Format("{0} \n\n{1}",new object[] { errorMessage, collectorLocal.Text });
+                LastError = string.Format("{0} \n\n{1}", errorMessage, collectorLocal.Text);
                 // A project loaded with warnings counts as unsaved.
                 HasBeenModified = true;
             }

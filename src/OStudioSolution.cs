@@ -235,13 +235,9 @@ namespace OStudioFramework
             saveFileDialog.InitialDirectory = LastUsedFolder;
             saveFileDialog.FileName = OStudioController.Solution.Name;
 
-            bool? result;
-            bool more;
-            result = saveFileDialog.ShowDialog();
-            more = true;
             // The result is true only when the dialog returned true and SaveSolution succeeded. A
             // cancelled or dismissed dialog gives false.
-            return result.GetValueOrDefault() == more & result.HasValue ? SaveSolution(saveFileDialog.FileName) : false;
+            return saveFileDialog.ShowDialog() == true && SaveSolution(saveFileDialog.FileName);
         }
 
         /// <summary>
@@ -576,22 +572,22 @@ namespace OStudioFramework
         /// </summary>
         /// <value>Dynamic context menus.
         /// </value>
-        private List<ApplicationFunction> _function;
+        private List<ApplicationFunction> _functions;
         protected override IEnumerable<ApplicationFunction> DynamicContextMenu
         {
             get
             {
                 // The menu is built once and cached, so later changes to SolutionItems.ContextMenu
                 // are not reflected.
-                if (_function == null)
+                if (_functions == null)
                 {
-                    _function = new List<ApplicationFunction>();
-                    _function.AddRange(SolutionItems.ContextMenu);
-                    _function.Add(OStudioUtils.CreateOpenFolderInExplorer(this));
-                    _function.Add(OStudioUtils.CreateRenameFunction(OStudioUtils.IntlTextRename, CreateRenameCommand()));
+                    _functions = new List<ApplicationFunction>();
+                    _functions.AddRange(SolutionItems.ContextMenu);
+                    _functions.Add(OStudioUtils.CreateOpenFolderInExplorer(this));
+                    _functions.Add(OStudioUtils.CreateRenameFunction(OStudioUtils.IntlTextRename, CreateRenameCommand()));
                 }
 
-                return _function;
+                return _functions;
             }
         }
 
@@ -704,11 +700,11 @@ namespace OStudioFramework
                     // Adding the project to the list and editing it can change the project's
                     // modified flag. The flag is restored so only the solution is marked modified.
                     // For an unmanaged solution, that mark triggers the auto-save.
-                    bool hmb = project.HasBeenModified;
+                    bool hasBeenModified = project.HasBeenModified;
                     list.Add(project);
                     // Every added project is also put in edition.
                     OStudioUtils.Edit(project);
-                    project.HasBeenModified = hmb;
+                    project.HasBeenModified = hasBeenModified;
                     OStudioController.Solution.HasBeenModified = true;
                 }
                 else

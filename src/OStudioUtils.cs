@@ -140,14 +140,14 @@ namespace OStudioFramework
             if (!string.IsNullOrEmpty(url))
             {
 
-                WpfCommand openModelFromFolderInExplorer = new WpfCommand();
+                WpfCommand goToUrl = new WpfCommand();
 
-                openModelFromFolderInExplorer.Executed += (sender, e) =>
+                goToUrl.Executed += (sender, e) =>
                 {
                     Process.Start(url);
                 };
 
-                return openModelFromFolderInExplorer;
+                return goToUrl;
             }
             throw new NotSupportedException("url couldn't be null.");
         }
@@ -222,7 +222,7 @@ namespace OStudioFramework
         /// </summary>
         public static void ExcludeElement(ConceptElement element)
         {
-            if ((element.Container != null))
+            if (element.Container != null)
             {
                 element.Container.Remove(element);
                 element.Dispose(true);
@@ -321,8 +321,6 @@ namespace OStudioFramework
         /// </summary>
         public static string GetNewNameForConceptElement(ConceptElement element, ConceptContainer newContainer = null, string specialInstructionText = null, string baseNewName = null)
         {
-            string newExtensionName;
-
             if (specialInstructionText == null)
                 specialInstructionText = Intl.Text("OStudioFramework.OStudioUtils.RenameBoxDesc", "Introduce the new name of the element");
             if (baseNewName == null)
@@ -350,12 +348,12 @@ namespace OStudioFramework
                 {
                     ISavableElement file = element as ISavableElement;
 
-                    newExtensionName = Path.GetExtension(file.Filename);
+                    string extension = Path.GetExtension(file.Filename);
                     string dir = Path.GetDirectoryName(file.Filename);
-                    string newFileName = Path.Combine(dir, $"{newName}{Path.GetExtension(file.Filename)}");
+                    string newFileName = Path.Combine(dir, $"{newName}{extension}");
 
                     DirectoryInfo directoryInfo = new DirectoryInfo(dir);
-                    if (newFileName != file.Filename && directoryInfo.EnumerateFiles().Any(existingFile => existingFile.Name == newName + newExtensionName))
+                    if (newFileName != file.Filename && directoryInfo.EnumerateFiles().Any(existingFile => existingFile.Name == newName + extension))
                     {
                         // The existing target is deleted only after the user confirms, because
                         // FileInfo.MoveTo throws when the destination already exists. The
@@ -693,7 +691,7 @@ namespace OStudioFramework
             {
                 if (!_firstRun.HasValue)
                 {
-                    string filePathFirstRun = (Path.Combine(ConceptUtilsUtils.ApplicationDataPath, FirstRunFile));
+                    string filePathFirstRun = Path.Combine(ConceptUtilsUtils.ApplicationDataPath, FirstRunFile);
                     if (File.Exists(filePathFirstRun))
                     {
                         _firstRun = true;
@@ -721,9 +719,9 @@ namespace OStudioFramework
                 return false;
 
             bool startWithDigit = Regex.IsMatch(name, @"^\d");
-            bool containsSpecialCharacters = Regex.IsMatch(name, @"^[a-zA-Z0-9-_\-\s]+$");
+            bool containsOnlyAllowedCharacters = Regex.IsMatch(name, @"^[a-zA-Z0-9-_\-\s]+$");
 
-            return (!startWithDigit && containsSpecialCharacters);
+            return (!startWithDigit && containsOnlyAllowedCharacters);
         }
 
         /// <summary>

@@ -122,7 +122,7 @@ namespace OStudioFramework
                     bool found = false;
                     foreach (OStudioPluginInfos pluginInfos in PluginsInfos)
                     {
-                        if (((Object)pluginInfos).GetType().IsA(type))
+                        if (pluginInfos.GetType().IsA(type))
                         {
                             found = true;
                             break;
