@@ -767,7 +767,7 @@ namespace OStudioFramework
         public const string DefaultReportEmail = "feedback@vendor.example";
         private void SendFeedback(string text)
         {
-            String fullApplicationName = String.Format("[{0}] | Feedback", "oStudio 2");
+            String fullApplicationName = String.Format("[{0}] | Feedback", OStudioUtils.ProductName);
 
             // send an email
             System.Diagnostics.Process.Start(String.Format("mailto:{0}?subject={1}&body={2}", DefaultReportEmail, Uri.EscapeDataString(fullApplicationName), Uri.EscapeDataString(text ?? String.Empty)));
@@ -795,7 +795,7 @@ namespace OStudioFramework
                 if (_timer == null)
                 {
                     _timer = new System.Windows.Threading.DispatcherTimer();
-                    // The width moves by AnimationInverval (20) per 10 ms tick. Hiding a 300-wide
+                    // The width moves by AnimationStep (20) per 10 ms tick. Hiding a 300-wide
                     // panel takes 15 ticks, about 150 ms at the nominal rate.
                     _timer.Interval = TimeSpan.FromMilliseconds(10);
                     _timer.Tick += _timer_Tick;
@@ -804,7 +804,7 @@ namespace OStudioFramework
         }
 
         private const int MinTreeWidth = 200;
-        private const double AnimationInverval = 20;
+        private const double AnimationStep = 20;
 
         private double _tabTreeViewTarget;
         private System.Windows.Threading.DispatcherTimer _timer;
@@ -814,7 +814,7 @@ namespace OStudioFramework
             {
                 // Within one step of the target the width snaps to it, so it never overshoots. For
                 // example, 15 away from 0 goes straight to 0.
-                if (Math.Abs(Solution.TabTreeWidth - _tabTreeViewTarget) < AnimationInverval)
+                if (Math.Abs(Solution.TabTreeWidth - _tabTreeViewTarget) < AnimationStep)
                 {
                     Solution.TabTreeWidth = _tabTreeViewTarget;
                 }
@@ -822,11 +822,11 @@ namespace OStudioFramework
                 {
                     if (Solution.TabTreeWidth < _tabTreeViewTarget)
                     {
-                        Solution.TabTreeWidth = Solution.TabTreeWidth + AnimationInverval;
+                        Solution.TabTreeWidth = Solution.TabTreeWidth + AnimationStep;
                     }
                     else
                     {
-                        Solution.TabTreeWidth = Solution.TabTreeWidth - AnimationInverval;
+                        Solution.TabTreeWidth = Solution.TabTreeWidth - AnimationStep;
                     }
                 }
             }

@@ -59,17 +59,17 @@ namespace OStudioFramework
       MessageCollection seekedMessages=new MessageCollection();
       if (SeekForItemBeenModified(SolutionItems, seekedMessages))
       {
-        MessageBoxResult save_res= ConceptMessage.ShowWarning(
+        MessageBoxResult saveResult= ConceptMessage.ShowWarning(
           Intl.Format("OStudioFramework.OStudioSolution.SaveModifications", "Do you want to save the modifications of the following files ? {0}", seekedMessages.Text),
           MessageBoxButton.YesNoCancel);
-        if (save_res==MessageBoxResult.Yes)
+        if (saveResult==MessageBoxResult.Yes)
         {
           foreach (ISavableElement savableElement in AllNestedItems.OfType<ISavableElement>())
           {
             savableElement.Save();
           }
         }
-        res=save_res != MessageBoxResult.Cancel;
+        res=saveResult != MessageBoxResult.Cancel;
       }
       if (res)
       {

@@ -32,12 +32,12 @@ namespace OStudioFramework
 
     public void WriteTo(IDataStoreNode node)
     {
-      List<string> DiplayedElementNames=new List<string>();
+      List<string> displayedElementNames=new List<string>();
       foreach (ConceptElement element in Items)
       {
-        DiplayedElementNames.Add(element.Path);
+        displayedElementNames.Add(element.Path);
       }
-      node.WriteStrings(DisplayedElementsEntry, DiplayedElementNames);
+      node.WriteStrings(DisplayedElementsEntry, displayedElementNames);
     }
 
     public void ReadFrom(IDataStoreNode node, ConceptFactories factories, IMessageCollector messageCollector)
@@ -50,11 +50,11 @@ namespace OStudioFramework
         {
           foreach (string element in displayedElements)
           {
-            string typeFactorykey;
+            string typeFactoryKey;
             string elementKey=element;
             // The text before the backslash is split off as a factory key and not used. An empty
             // remainder stands for the solution itself.
-            StringUtils.Extract(out typeFactorykey, ref elementKey, @"\"); 
+            StringUtils.Extract(out typeFactoryKey, ref elementKey, @"\"); 
             ConceptElement elt=string.IsNullOrWhiteSpace(elementKey) ? OStudioController.Solution : OStudioController.Solution.Find(elementKey);
             // Elements that no longer exist, or that have no edit control, are dropped without any
             // message.

@@ -30,11 +30,11 @@ namespace OStudioFramework
     /// </summary>
     public override void WriteTo(IDataStoreNode node)
     {
-      int nb=0;
+      int index=0;
       node.WriteInt("Count", Count);
       foreach (OStudioSolutionItem item in Items)
       {
-        IDataStoreNode child=node.GetNode(string.Format("{0}{1}", OStudioSolutionItems.ItemEntry, nb++), true);
+        IDataStoreNode child=node.GetNode(string.Format("{0}{1}", OStudioSolutionItems.ItemEntry, index++), true);
         child.WriteBool(IsFolderEntry, item is OStudioSolutionFolder);
         if (item is OStudioSolutionFolder)
         {
@@ -62,8 +62,8 @@ namespace OStudioFramework
       OStudioSolution solution=ConceptModelUtils.FindContainerOfType<OStudioSolution>(this);
       solution.ErrorOnLoading=false;
 
-      int nb=node.ReadInt("Count", 0, messageCollector);
-      for (int i=0; i<nb; i++)
+      int count=node.ReadInt("Count", 0, messageCollector);
+      for (int i=0; i<count; i++)
       {
         IDataStoreNode child=node.GetNode(string.Format("{0}{1}", ItemEntry, i), false);
         if (child!=null)

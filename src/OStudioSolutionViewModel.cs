@@ -144,12 +144,12 @@ namespace OStudioFramework
             cbWhatsNew.AddNewCommand(new IntlText("OStudioFramework.OStudioSolutionViewModel.OcfEmbedded", "Mastering embedded platform with OcfEmbedded"), null, OStudioUtils.CreateGoToUrlCommand(OcfEmbeddedUrl));
 
             FeaturesElements.AddNewSeparator();
-            ApplicationFunctionFolder cbGettgStarted = FeaturesElements.AddNewFolder(
+            ApplicationFunctionFolder cbGettingStarted = FeaturesElements.AddNewFolder(
                 new IntlText("OStudioFramework.OStudioSolutionViewModel.GettingStarted", "Getting Started"),
                 OStudioUtils.CreateImage(typeof(OStudioSolutionViewModel), @"\Images\StartPage\GettingStarted.png"));
-            cbGettgStarted.AddNewCommand(new IntlText("OStudioFramework.OStudioSolutionViewModel.HowToUseLiveTuning", "How to use LiveTuning"), null, this.CommandLiveTuningDocumentation);
-            cbGettgStarted.AddNewCommand(new IntlText("OStudioFramework.OStudioSolutionViewModel.HowToUseConceptRt", "How to develop with ConceptRT"), null, OStudioUtils.CreateGoToUrlCommand(ConceptRtDocumentation));
-            cbGettgStarted.AddNewCommand(new IntlText("OStudioFramework.OStudioSolutionViewModel.HowToUseConceptHmi", "How to develop with ConceptHMI"), null, OStudioUtils.CreateGoToUrlCommand(ConceptHmiDocumentation));
+            cbGettingStarted.AddNewCommand(new IntlText("OStudioFramework.OStudioSolutionViewModel.HowToUseLiveTuning", "How to use LiveTuning"), null, this.CommandLiveTuningDocumentation);
+            cbGettingStarted.AddNewCommand(new IntlText("OStudioFramework.OStudioSolutionViewModel.HowToUseConceptRt", "How to develop with ConceptRT"), null, OStudioUtils.CreateGoToUrlCommand(ConceptRtDocumentation));
+            cbGettingStarted.AddNewCommand(new IntlText("OStudioFramework.OStudioSolutionViewModel.HowToUseConceptHmi", "How to develop with ConceptHMI"), null, OStudioUtils.CreateGoToUrlCommand(ConceptHmiDocumentation));
 
 
             FeaturesElements.AddNewSeparator();
