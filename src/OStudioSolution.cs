@@ -615,19 +615,20 @@ namespace OStudioFramework
                 {
                     string solutionFolder = Path.GetDirectoryName(LastFilePath);
                     DirectoryInfo directory = new DirectoryInfo(solutionFolder);
+                    string newFilePath = Path.Combine(solutionFolder, newName + Path.GetExtension(LastFilePath));
 
                     // Any file in the folder with the same base name counts as a clash, whatever
                     // its extension. Only the file with the solution's own extension is deleted.
                     // For example, renaming to "B" next to "B.txt" asks to overwrite, then deletes
                     // "B.osn" if present. The unchanged name is no clash: that file is the solution's own.
-                    if (Path.Combine(solutionFolder, newName + Path.GetExtension(LastFilePath)) != LastFilePath
+                    if (newFilePath != LastFilePath
                         && directory.EnumerateFiles().Any(file => Path.GetFileNameWithoutExtension(file.Name) == newName))
                     {
                         if (ConceptMessage.ShowWarning(OStudioUtils.IntlTextOverwrite(newName), MessageBoxButton.OKCancel) != MessageBoxResult.OK)
                         {
                             return;
                         }
-                        File.Delete(Path.Combine(solutionFolder, newName + Path.GetExtension(LastFilePath)));
+                        File.Delete(newFilePath);
                     }
 
                     OStudioController.RemoveRecentSolution(LastFilePath);
@@ -637,7 +638,7 @@ namespace OStudioFramework
                     // MoveTo updates solutionInfo, so FullName below is the new path. The old
                     // entry was removed from the recent list first, and the new path is not added
                     // here.
-                    solutionInfo.MoveTo(Path.Combine(solutionFolder, newName + Path.GetExtension(LastFilePath)));
+                    solutionInfo.MoveTo(newFilePath);
 
                     // Update information of last solution
                     UpdateLastSolution(solutionInfo.FullName);
